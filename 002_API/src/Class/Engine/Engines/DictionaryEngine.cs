@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using MyMemory.Engine.Objects;
+
+namespace MyMemory.Engine.Engines
+{
+    public class DictionaryEngine
+    {
+        public static string ConvertToData(Dictionary Dictionary)
+        {
+            return JsonConvert.SerializeObject(Dictionary);
+        }
+
+        public static Dictionary? ExtractData(string data)
+        {
+            return JsonConvert.DeserializeObject<Dictionary>(data);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Text.RegularExpressions;
+
+namespace MyMemory.Engine
+{
+    public static class Validation
+    {
+        public static bool IsSafeString(string input)
+        {
+            if (string.IsNullOrEmpty(input))
+                return true;
+
+            var sqlInjectionPattern = new Regex(@"[;'""]|--|/\*|\*/|xp_|exec|drop|insert|delete|truncate|alter|create|grant|revoke", RegexOptions.IgnoreCase);
+
+            return !sqlInjectionPattern.IsMatch(input);
+        }
+    }
+}
