@@ -560,7 +560,7 @@ namespace MyMemory_win.scr.windows
             ShowLoadingAnimation();
 
             //Проверка тарифа
-            if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.CREATE_NOTE, ApiClient.Token, 1))
+            if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.create_note, ApiClient.Token, 1))
             {
                 new scr.windows.MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
                 HideLoadingAnimation();
@@ -701,7 +701,7 @@ namespace MyMemory_win.scr.windows
             ShowLoadingAnimation();
 
             //Проверка тарифа
-            if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.CREATE_NOTE, ApiClient.Token, 1))
+            if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.create_note, ApiClient.Token, 1))
             {
                 new scr.windows.MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
                 HideLoadingAnimation();

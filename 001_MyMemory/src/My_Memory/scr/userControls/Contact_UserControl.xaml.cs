@@ -4,7 +4,6 @@ using MyMemory.Engine;
 using MyMemory.Engine.Engines;
 using MyMemory.Engine.Objects;
 using MyMemory_win.NET.scr.utils;
-using MyMemory_win.scr.utils;
 using MyMemory_win.scr.windows;
 using System;
 using System.Collections.Generic;

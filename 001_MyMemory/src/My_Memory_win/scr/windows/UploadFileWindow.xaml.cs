@@ -59,7 +59,7 @@ namespace MyMemory_win.scr.windows
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             ShowLoadingAnimation();
-            bool action = await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.LoadFile, ApiClient.Token, 1);
+            bool action = await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.upload_file, ApiClient.Token, 1);
             if (!action)
             {
                 HideLoadingAnimation();
