@@ -22,11 +22,11 @@ public class Server_Fixture : IDisposable
     public static string NewEmail() => $"user{Guid.NewGuid():N}@example.com";
 
     // A new account, logged in as the program's start does
-    public static async Task<UserObject> LoginNewUser(string password = "secret1")
+    public static async Task<UserObject> LoginNewUser()
     {
         string email = NewEmail();
-        await UserModel.RegisterUserAsync("Test user", email, "+10000000000", password);
-        ApiClient.Token = await UserModel.LoginUserAsync(email, password);
+        await UserModel.RegisterUserAsync("Test user", email, "+10000000000", "secret1");
+        ApiClient.Token = await UserModel.LoginUserAsync(email, "secret1");
         ApiClient.ThisUser = await UserModel.GetUserByEmailAsync(email, ApiClient.Token);
         return ApiClient.ThisUser;
     }
