@@ -265,6 +265,8 @@ namespace MyMemory_win.scr.userControls
                 return;
 
             SelectContact.Address = textBox_contact_data_address.Text;
+            if (DateTime.TryParse(textBox_contact_data_birth_date.Text, out DateTime birthDate))
+                SelectContact.BirthDate = birthDate;
             SelectContact.Company = textBox_contact_data_company.Text;
             SelectContact.FName = textBox_contact_data_fname.Text;
             SelectContact.LName = textBox_contact_data_lname.Text;
