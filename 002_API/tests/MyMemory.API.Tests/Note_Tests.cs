@@ -131,6 +131,7 @@ public class Note_Tests
         Assert.Equal(("d", "Memory", "recall"), (back.Description, back.Objects[0].Title, back.Objects[0].Data));
         Assert.True(back.Objects[0].ContainsData("CALL"));
         Assert.False(back.Objects[0].ContainsData("xyz"));
+        Assert.True(DictionaryEngine.ExtractData("{\"Objects\":[{\"Title\":null,\"Data\":\"recall\"}]}")!.Objects[0].ContainsData("call"));
 
         ContactObject contact = new() { FName = "Ivan", LName = "Petrov", Email = ["ivan@mail.test"], NumberPhone = ["+7 900"] };
         NoteObject note = ContactEngine.ToNoteObject([contact], "Friends", 3, 2, 1);
@@ -141,9 +142,12 @@ public class Note_Tests
         Assert.True(contactBack.ContainsData("MAIL.TEST"));
         Assert.True(contactBack.ContainsData("900"));
         Assert.False(contactBack.ContainsData("anna"));
+        ContactObject stored = ContactEngine.ExtractData("[{\"LName\":null,\"FName\":\"Sidor\",\"Company\":null,\"Email\":null,\"NumberPhone\":null}]")!.Single();
+        Assert.True(stored.ContainsData("sid"));
 
         Assert.True(MyMemory.Engine.Validation.IsSafeString("My travel words"));
         Assert.True(MyMemory.Engine.Validation.IsSafeString(""));
+        Assert.True(MyMemory.Engine.Validation.IsSafeString("Anna O'Neil created a list"));
         Assert.False(MyMemory.Engine.Validation.IsSafeString("x'; DROP TABLE notes --"));
     }
 }

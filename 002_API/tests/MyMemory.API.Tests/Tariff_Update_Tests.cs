@@ -41,8 +41,10 @@ public class Tariff_Update_Tests
 
         Assert.False(await TariffModel.CheckActionAllowedAsync(user.Id, TariffModel.Action.create_note, ApiClient.Token));
         Assert.Equal(-1, await NoteModel.CreateNoteAsync(1, user.Id, "One too many", "{}", ApiClient.Token));
-        Assert.False(await NoteModel.CheckImportNoteFile(await NoteModel.ExportNote(noteId, user.Id, ApiClient.Token), user.Id, ApiClient.Token));
+        string exported = await NoteModel.ExportNote(noteId, user.Id, ApiClient.Token);
+        Assert.False(await NoteModel.CheckImportNoteFile(exported, user.Id, ApiClient.Token));
         Assert.True(await NoteModel.CheckImportNoteFile(await NoteModel.ExportNote(noteId, user.Id, ApiClient.Token, false), user.Id, ApiClient.Token));
+        await Assert.ThrowsAnyAsync<Exception>(() => NoteModel.ImportNote(exported, user.Id, ApiClient.Token));
     }
 
     [Fact]

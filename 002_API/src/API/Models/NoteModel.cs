@@ -66,7 +66,7 @@ namespace MyMemory.API.Models
 
             int noteId = await CreateNoteAsync(noteObject.TypeId, userId, noteObject.Name, noteObject.Data, token);
 
-            return noteId;
+            return noteId == -1 ? null : noteId;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace MyMemory.API.Models
 
                 if (fileIds != null && fileIds.Count > 0)
                 {
-                    await UpdateNoteFilesLinkAsync(noteId, userId_, fileIds, token);
+                    return await UpdateNoteFilesLinkAsync(noteId, userId_, fileIds, token);
                 }
 
                 return true;
@@ -351,7 +351,17 @@ namespace MyMemory.API.Models
         {
             _ExportNoteObj? exNote = JsonConvert.DeserializeObject<_ExportNoteObj>(str);
 
+            if (exNote == null)
+            {
+                throw new Exception("The Note object is incomplete [NOTE]");
+            }
+
             int noteId = await CreateNoteAsync(exNote.TypeId, userId, exNote.Name, exNote.Data, token);
+
+            if (noteId == -1)
+            {
+                throw new Exception("The Note was not created [NOTE]");
+            }
 
             if (exNote.Files != null && exNote.Files.Count > 0)
             {
@@ -362,7 +372,10 @@ namespace MyMemory.API.Models
                     fileIds.Add(await FileModel.UploadFileAsync(userId, file.Name, file.Data, token));
                 }
 
-                await UpdateNoteFilesLinkAsync(noteId, userId, fileIds, token);
+                if (!await UpdateNoteFilesLinkAsync(noteId, userId, fileIds, token))
+                {
+                    throw new Exception("The files were not linked to the Note [FILE]");
+                }
             }
         }
 

@@ -9,7 +9,7 @@ namespace MyMemory.Engine
             if (string.IsNullOrEmpty(input))
                 return true;
 
-            var sqlInjectionPattern = new Regex(@"[;'""]|--|/\*|\*/|xp_|exec|drop|insert|delete|truncate|alter|create|grant|revoke", RegexOptions.IgnoreCase);
+            var sqlInjectionPattern = new Regex(@"[;""]|--|/\*|\*/|\bxp_|\b(exec|drop|insert|delete|truncate|alter|create|grant|revoke)\b", RegexOptions.IgnoreCase);
 
             return !sqlInjectionPattern.IsMatch(input);
         }

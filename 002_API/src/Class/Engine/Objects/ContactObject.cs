@@ -17,15 +17,15 @@ namespace MyMemory.Engine.Objects
         {
             data = data.ToLower();
 
-            bool containsData = LName.ToLower().Contains(data) || FName.ToLower().Contains(data) || PName.ToLower().Contains(data) || Company.ToLower().Contains(data);
+            bool containsData = (LName ?? "").ToLower().Contains(data) || (FName ?? "").ToLower().Contains(data) || (PName ?? "").ToLower().Contains(data) || (Company ?? "").ToLower().Contains(data);
 
-            foreach (string email in Email)
+            foreach (string email in Email ?? [])
             {
                 if (email.ToLower().Contains(data))
                     containsData = true;
             }
 
-            foreach (string np in NumberPhone)
+            foreach (string np in NumberPhone ?? [])
             {
                 if (np.ToLower().Contains(data))
                     containsData = true;

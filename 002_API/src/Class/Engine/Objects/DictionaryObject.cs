@@ -9,7 +9,7 @@ namespace MyMemory.Engine.Objects
         public bool ContainsData(string data)
         {
             data = data.ToLower();
-            return Title.ToLower().Contains(data) || Data.ToLower().Contains(data);
+            return (Title ?? "").ToLower().Contains(data) || (Data ?? "").ToLower().Contains(data);
         }
     }
 

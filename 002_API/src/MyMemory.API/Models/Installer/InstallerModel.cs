@@ -8,12 +8,12 @@ public static class InstallerModel
     {
         try
         {
-            var response = await ApiClient.Client.GetAsync($"download/{platform}/{version}");
+            using var response = await ApiClient.Client.GetAsync($"download/{platform}/{version}");
             response.EnsureSuccessStatusCode();
 
             using (var fileStream = File.Create(saveTo))
             {
-                var stream = await response.Content.ReadAsStreamAsync();
+                using var stream = await response.Content.ReadAsStreamAsync();
                 await stream.CopyToAsync(fileStream);
             }
 
