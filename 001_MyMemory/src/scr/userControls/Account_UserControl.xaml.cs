@@ -105,7 +105,7 @@ namespace MyMemory_win.scr.userControls
                                 Id = file.Id,
                                 FileName = file.Name,
                                 DateModified = $"{file.DateEdit:g}",
-                                RecordName = TryFindResource("m_note") + ": " + recordNames[file.Id],
+                                RecordName = TryFindResource("m_note") + ": " + recordNames.GetValueOrDefault(file.Id),
                             });
                         }
                         catch { }
@@ -114,8 +114,7 @@ namespace MyMemory_win.scr.userControls
                 listBox_files.ItemsSource = _files;
             }
             catch { await ErrorConnectMessage.ShowErrorConnectMessage(); return; }
-
-            HideLoadingAnimation();
+            finally { HideLoadingAnimation(); }
         }
 
         private async void DeleteFile_Click(object sender, RoutedEventArgs e)

@@ -31,7 +31,7 @@ namespace MyMemory_win.scr.userControls
             ShowLoadingAnimation();
 
             List<TariffObject>? tariffs = await TariffModel.GetAllTariffsAsync();
-            if (tariffs is null) { await ErrorConnectMessage.ShowErrorConnectMessage(); return; }
+            if (tariffs is null) { HideLoadingAnimation(); await ErrorConnectMessage.ShowErrorConnectMessage(); return; }
 
             List<TariffItem> items = new();
             foreach (TariffObject tariff in tariffs)

@@ -141,7 +141,7 @@ namespace MyMemory_win.scr.windows
                     }
 
                     //Установка наличия файла   
-                    item.IsFileImageVisible = (await FileModel.GetAttachedFileDataByNoteIdAsync(note.Id, ApiClient.ThisUser.Id, ApiClient.Token)).Count > 0;
+                    item.IsFileImageVisible = (await FileModel.GetAttachedFileDataByNoteIdAsync(note.Id, ApiClient.ThisUser.Id, ApiClient.Token))?.Count > 0;
 
                     items.Add(item);
                 }
@@ -247,10 +247,10 @@ namespace MyMemory_win.scr.windows
             switch (noteTypeTechname)
             {
                 case "dictionary":
-                    SetContentControll(new Dictionary_UserControl(noteId, this.contentControl));
+                    await SetContentControll(new Dictionary_UserControl(noteId, this.contentControl));
                     break;
                 case "contact":
-                    SetContentControll(new Contact_UserControl(noteId, this.contentControl));
+                    await SetContentControll(new Contact_UserControl(noteId, this.contentControl));
                     break;
                 case "note":
                     break;
@@ -549,6 +549,7 @@ namespace MyMemory_win.scr.windows
             }
             catch
             {
+                new scr.windows.MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
             }
             SortingNotesListBox();
             HideLoadingAnimation();
@@ -626,6 +627,7 @@ namespace MyMemory_win.scr.windows
             }
             catch
             {
+                new scr.windows.MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
             }
 
             SortingNotesListBox();
@@ -695,32 +697,39 @@ namespace MyMemory_win.scr.windows
                 return;
             }
 
-            //Получаем содержимое файла
-            string data = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(openFileDialog.FileName)));
-
-            ShowLoadingAnimation();
-
-            //Проверка тарифа
-            if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.create_note, ApiClient.Token, 1))
+            try
             {
-                new scr.windows.MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
-                HideLoadingAnimation();
-                return;
-            }
+                //Получаем содержимое файла
+                string data = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(openFileDialog.FileName)));
 
-            //Проверка
-            if (!await NoteModel.CheckImportNoteFile(data, ApiClient.ThisUser.Id, ApiClient.Token))
+                ShowLoadingAnimation();
+
+                //Проверка тарифа
+                if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.create_note, ApiClient.Token, 1))
+                {
+                    new scr.windows.MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
+                    HideLoadingAnimation();
+                    return;
+                }
+
+                //Проверка
+                if (!await NoteModel.CheckImportNoteFile(data, ApiClient.ThisUser.Id, ApiClient.Token))
+                {
+                    new scr.windows.MessageWindow(this.TryFindResource("m_create_file_error") as string).ShowDialog();
+                    HideLoadingAnimation();
+                    return;
+                }
+
+                //Загрузка
+                await NoteModel.ImportNote(data, ApiClient.ThisUser.Id, ApiClient.Token);
+
+                await DataRefresh();
+            }
+            catch
             {
-                new scr.windows.MessageWindow(this.TryFindResource("m_create_file_error") as string).ShowDialog();
                 HideLoadingAnimation();
-                return;
+                new scr.windows.MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
             }
-
-            //Загрузка
-            await NoteModel.ImportNote(data, ApiClient.ThisUser.Id, ApiClient.Token);
-
-            await DataRefresh();
-
             HideLoadingAnimation();
         }
 

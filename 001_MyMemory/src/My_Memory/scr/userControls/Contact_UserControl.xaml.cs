@@ -58,7 +58,7 @@ namespace MyMemory_win.scr.userControls
         private List<string> numberPhones = new List<string>();
         private List<string> emails = new List<string>();
 
-        private List<ContactObject> contactObjects;
+        private List<ContactObject> contactObjects = new List<ContactObject>();
         private ContactObject SelectContact;
 
         private bool IsSaveChangeText = false;
@@ -101,6 +101,7 @@ namespace MyMemory_win.scr.userControls
             }
 
             listBox_data_note.ItemsSource = listBoxData;
+            listBox_data_note.SelectedIndex = contactObjects.IndexOf(SelectContact);
 
             isUpdateContactList = false;
         }
@@ -137,6 +138,7 @@ namespace MyMemory_win.scr.userControls
             }
             catch (Exception ex)
             {
+                HideLoadingAnimation();
                 await ErrorConnectMessage.ShowErrorConnectMessage();
                 return;
             }
@@ -148,6 +150,8 @@ namespace MyMemory_win.scr.userControls
             }
 
             contactObjects = ContactEngine.ExtractData(Note.Data);
+            if (listBox_data_note.SelectedIndex != -1 && listBox_data_note.SelectedIndex < contactObjects.Count)
+                SelectContact = contactObjects[listBox_data_note.SelectedIndex];
 
             textBlock_dateCreate.Text = $"{(string)TryFindResource("m_date_create")}: {Note.DateCreate.ToString("g")}";
             textBlock_dateEdit.Text = $"{(string)TryFindResource("m_date_edit")}: {Note.DateEdit.ToString("g")}";
@@ -252,8 +256,8 @@ namespace MyMemory_win.scr.userControls
             textBox_contact_data_lname.Text = SelectContact.LName;
             textBox_contact_data_pname.Text = SelectContact.PName;
             textBox_contact_data_notes.Text = SelectContact.Notes;
-            numberPhones = SelectContact.NumberPhone.ToList();
-            emails = SelectContact.Email.ToList();
+            numberPhones = SelectContact.NumberPhone?.ToList() ?? new List<string>();
+            emails = SelectContact.Email?.ToList() ?? new List<string>();
             listBox_contact_numberPhone.ItemsSource = numberPhones;
             listBox_contact_email.ItemsSource = emails;
             

@@ -1,5 +1,6 @@
 using MyMemory.API;
 using MyMemory.API.Models;
+using MyMemory_win.NET.scr.utils;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -91,7 +92,7 @@ namespace MyMemory_win.scr.windows
                 }
                 NoteTypeButtons.ItemsSource = noteTypes;
             }
-            catch(Exception) { }
+            catch(Exception) { await ErrorConnectMessage.ShowErrorConnectMessage(); }
             HideLoadingAnimation();
         }
 

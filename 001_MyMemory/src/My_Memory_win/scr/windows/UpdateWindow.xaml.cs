@@ -62,8 +62,8 @@ namespace MyMemory_win.scr.windows
             if (update == null)
             {
                 this.textBlock_newVersion.Text = (string)this.TryFindResource("m_new_version") + ": -";
-                this.textBlock_newVersion.Text =(string)this.TryFindResource("m_platform") + ": -";
-                this.textBlock_platform.Text = (string)this.TryFindResource("m_crucially") + ": Windows";
+                this.textBlock_platform.Text =(string)this.TryFindResource("m_platform") + ": -";
+                this.textBlock_platform.Text = (string)this.TryFindResource("m_platform") + ": Windows";
                 this.textBlock_importance.Text = (string)this.TryFindResource("m_importance") + ": -";
                 this.textBlock_description.Text = "-";
                 this.textBlock_dateRelease.Text = (string)this.TryFindResource("m_dateRelease") + ": -";

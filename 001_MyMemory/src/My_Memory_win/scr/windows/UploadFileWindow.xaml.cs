@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using MyMemory.API;
 using MyMemory.API.Models;
+using MyMemory_win.NET.scr.utils;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -98,6 +99,12 @@ namespace MyMemory_win.scr.windows
         {
             ShowLoadingAnimation();
             var tariff = await TariffModel.GetTariffByUserIdAsync(ApiClient.ThisUser.Id, ApiClient.Token);
+            if (tariff == null)
+            {
+                HideLoadingAnimation();
+                await ErrorConnectMessage.ShowErrorConnectMessage();
+                return;
+            }
 
             int maxSZ = tariff.MaxFileSize;
             var file = new FileInfo(path);

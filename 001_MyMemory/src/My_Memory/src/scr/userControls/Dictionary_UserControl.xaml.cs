@@ -24,7 +24,7 @@ namespace MyMemory_win.scr.userControls
         private ContentControl Parent;
         private NoteObject? Note;
         private int NoteId;
-        private Dictionary Dictionary;
+        private Dictionary Dictionary = new Dictionary();
         private DictionaryObject SelectDictionary;
         private bool IsSaveChangeText = false;
         private bool isClearFieldsNow = false;
@@ -87,6 +87,7 @@ namespace MyMemory_win.scr.userControls
                 items.Add(dictionaryItem);
             }
             listBox_data_note.ItemsSource = items;
+            listBox_data_note.SelectedIndex = dictionaryObjects.IndexOf(SelectDictionary);
             isUpdateDictionarytList = false;
         }
         private void VisualItemInListBox_Files()
@@ -130,8 +131,7 @@ namespace MyMemory_win.scr.userControls
                 List<int> _fileIds = new List<int>();
                 if(Note.Files == null)
                 {
-                    await ErrorConnectMessage.ShowErrorConnectMessage();
-                    return;
+                    Note.Files = new List<FileObject>();
                 }
 
                 foreach (var item in Note.Files)
@@ -143,6 +143,7 @@ namespace MyMemory_win.scr.userControls
             }
             catch (Exception ex)
             {
+                HideLoadingAnimation();
                 await ErrorConnectMessage.ShowErrorConnectMessage();
                 return;
             }
@@ -157,6 +158,7 @@ namespace MyMemory_win.scr.userControls
             }
             catch(Exception ex)
             {
+                HideLoadingAnimation();
                 await ErrorConnectMessage.ShowErrorConnectMessage();
                 return;
             }
@@ -168,6 +170,8 @@ namespace MyMemory_win.scr.userControls
                 return; 
             }
             Dictionary = DictionaryEngine.ExtractData(Note.Data);
+            if (listBox_data_note.SelectedIndex != -1 && listBox_data_note.SelectedIndex < dictionaryObjects.Count)
+                SelectDictionary = dictionaryObjects[listBox_data_note.SelectedIndex];
 
             textBlock_dateCreate.Text = (string)TryFindResource("m_date_create") + ": " + Note.DateCreate.ToString("g");
             textBlock_dateEdit.Text = (string)TryFindResource("m_date_edit") + ": " + Note.DateEdit.ToString("g");
@@ -199,6 +203,7 @@ namespace MyMemory_win.scr.userControls
             }
             else if(tabControl.SelectedIndex == 1)
             {                
+                if (Note == null) { await ErrorConnectMessage.ShowErrorConnectMessage(); return; }
                 UploadFileWindow window = new UploadFileWindow();
                 window.ShowDialog();
 
