@@ -16,7 +16,7 @@ ApiClient.ThisUser = await UserModel.GetUserByEmailAsync(email, ApiClient.Token)
 Console.WriteLine($"user {ApiClient.ThisUser.Id}: {ApiClient.ThisUser.Name} <{ApiClient.ThisUser.Email}>");
 
 // Заметка-словарь с двумя записями
-NoteTypeObject dictionaryType = (await NoteTypeModel.GetAllNoteTypesAsync(ApiClient.Token)).First(t => t.Tehname == "dictionary");
+NoteTypeObject dictionaryType = (await NoteTypeModel.GetAllNoteTypesAsync(ApiClient.Token)).First(t => t.TechName == "dictionary");
 Dictionary dictionary = new() { Description = "Words to remember" };
 dictionary.Objects.Add(new DictionaryObject { Title = "memory", Data = "the faculty of keeping things in mind" });
 dictionary.Objects.Add(new DictionaryObject { Title = "note", Data = "a short record of something" });

@@ -9,8 +9,8 @@ namespace MyMemory.API.Tests;
 [Collection("server")]
 public class Note_Tests
 {
-    private static async Task<int> TypeId(string tehname) =>
-        (await NoteTypeModel.GetAllNoteTypesAsync(ApiClient.Token)).First(t => t.Tehname == tehname).Id;
+    private static async Task<int> TypeId(string techName) =>
+        (await NoteTypeModel.GetAllNoteTypesAsync(ApiClient.Token)).First(t => t.TechName == techName).Id;
 
     private static async Task<int> UploadFile(string name, string text) =>
         await FileModel.UploadFileAsync(ApiClient.ThisUser.Id, name, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)), ApiClient.Token);
@@ -112,7 +112,7 @@ public class Note_Tests
     {
         await Server_Fixture.LoginNewUser();
         List<NoteTypeObject> types = await NoteTypeModel.GetAllNoteTypesAsync(ApiClient.Token, true);
-        NoteTypeObject contact = types.Single(t => t.Tehname == "contact");
+        NoteTypeObject contact = types.Single(t => t.TechName == "contact");
 
         NoteTypeObject byId = await NoteTypeModel.GetNoteTypeByIdAsync(contact.Id, ApiClient.Token, true);
         Assert.Equal((contact.Name, contact.Description), (byId.Name, byId.Description));

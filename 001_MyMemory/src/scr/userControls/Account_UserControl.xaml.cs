@@ -170,7 +170,7 @@ namespace MyMemory_win.scr.userControls
 
         private async void button_view_tarifs_Click(object sender, RoutedEventArgs e)
         {
-            await MainWindow.Instance.SetContentControll(new Tariffs_UserControl(Parent), true);
+            await MainWindow.Instance.SetContentControl(new Tariffs_UserControl(Parent), true);
         }
     }
 }

@@ -65,10 +65,10 @@ namespace MyMemory_win.scr.userControls
         private bool isClearFieldsNow = false;
         private bool isUpdateContactList = false;
 
-        public Contact_UserControl(int _NoteId, ContentControl parent)
+        public Contact_UserControl(int noteId, ContentControl parent)
         {
             InitializeComponent();
-            NoteId = _NoteId;
+            NoteId = noteId;
             Parent = parent;
         }
 
@@ -86,12 +86,12 @@ namespace MyMemory_win.scr.userControls
         {
             isUpdateContactList  = true;
             List<ContactItem> listBoxData = new List<ContactItem>();
-            string searchGData = textBox_search_note_data.Text.ToLower();
+            string searchData = textBox_search_note_data.Text.ToLower();
 
             foreach (var item in contactObjects)
             {
                 ContactItem data = new ContactItem();
-                data.IsVisible = item.ContainsData(searchGData);
+                data.IsVisible = item.ContainsData(searchData);
                 data.FullName = $"{item.LName} {item.FName} {item.PName}";
                 if (string.IsNullOrWhiteSpace(data.FullName))
                 {
@@ -296,9 +296,9 @@ namespace MyMemory_win.scr.userControls
         {
             if (sender is Button button)
             {
-                if (button.Tag is string number)
+                if (button.Tag is string email)
                 {
-                    emails.Remove(number);
+                    emails.Remove(email);
                     listBox_contact_email.Items.Refresh();
                     SaveContact();
                 }

@@ -28,8 +28,8 @@ namespace MyMemory_win.scr.userControls
         private DictionaryObject SelectDictionary;
         private bool IsSaveChangeText = false;
         private bool isClearFieldsNow = false;
-        private bool isUpdateDictionarytList = false;
-        private bool isUpdateDictionarytFileList = false;
+        private bool isUpdateDictionaryList = false;
+        private bool isUpdateDictionaryFileList = false;
         public class DictionaryItem : INotifyPropertyChanged
         {
             public int Id;
@@ -58,10 +58,10 @@ namespace MyMemory_win.scr.userControls
                 return Dictionary.Objects;
             } 
         }
-        public Dictionary_UserControl(int _NoteId, ContentControl parent)
+        public Dictionary_UserControl(int noteId, ContentControl parent)
         {
             InitializeComponent();
-            NoteId = _NoteId;
+            NoteId = noteId;
             Parent = parent;
         }
         private async void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -71,7 +71,7 @@ namespace MyMemory_win.scr.userControls
         }
         private void VisualItemInListBox()
         {            
-            isUpdateDictionarytList = true;
+            isUpdateDictionaryList = true;
             List<DictionaryItem> items = new List<DictionaryItem>();
 
             string pattern = textBox_search_note_data.Text.ToLower();
@@ -88,11 +88,11 @@ namespace MyMemory_win.scr.userControls
             }
             listBox_data_note.ItemsSource = items;
             listBox_data_note.SelectedIndex = dictionaryObjects.IndexOf(SelectDictionary);
-            isUpdateDictionarytList = false;
+            isUpdateDictionaryList = false;
         }
         private void VisualItemInListBox_Files()
         {
-            isUpdateDictionarytFileList = true;
+            isUpdateDictionaryFileList = true;
             List<DictionaryItem> items = new List<DictionaryItem>();
 
             string pattern = textBox_search_note_file.Text.ToLower();
@@ -110,7 +110,7 @@ namespace MyMemory_win.scr.userControls
                 items.Add(dictionaryItem);
             }
             listBox_data_note_file.ItemsSource = items;
-            isUpdateDictionarytFileList = false;
+            isUpdateDictionaryFileList = false;
         }
         public async Task SaveNote()
         {
@@ -267,7 +267,7 @@ namespace MyMemory_win.scr.userControls
         {
             if (tabControl.SelectedIndex != 0) {  return; }
             button_note_data_remove.IsEnabled = (listBox_data_note.SelectedIndex != -1);
-            if (isUpdateDictionarytList) { return; }
+            if (isUpdateDictionaryList) { return; }
             if(listBox_data_note.SelectedIndex == -1)
             {
                 ClearFields(false);
@@ -343,7 +343,7 @@ namespace MyMemory_win.scr.userControls
         {            
             if (tabControl.SelectedIndex != 1) { return; }
             button_note_data_remove.IsEnabled = (listBox_data_note_file.SelectedIndex != -1);
-            if (isUpdateDictionarytFileList) { return; }
+            if (isUpdateDictionaryFileList) { return; }
             if (listBox_data_note_file.SelectedIndex == -1) { return; }
             ConfirmationWindow win = new ConfirmationWindow((string)TryFindResource("m_confirmation_download_file")
                 , (string)TryFindResource("m_confirmation_button_download"), (string)TryFindResource("m_confirmation_button_cancel"));

@@ -30,12 +30,12 @@ namespace MyMemory_win.scr.userControls
             if(checkBox_saveLogin.IsChecked == true)
             {
                 var image = new BitmapImage(new Uri("pack://application:,,,/resources/image/checkBox_act.png"));
-                image_checkBox_sorting_notes.Source = image;
+                image_checkBox_saveLogin.Source = image;
             }
             else
             {
                 var image = new BitmapImage(new Uri("pack://application:,,,/resources/image/checkBox.png"));
-                image_checkBox_sorting_notes.Source = image;
+                image_checkBox_saveLogin.Source = image;
             }
 
             HideLoadingAnimation();
@@ -64,14 +64,14 @@ namespace MyMemory_win.scr.userControls
             if (checkBox_saveLogin.IsChecked == true)
             {
                 var image = new BitmapImage(new Uri("pack://application:,,,/resources/image/checkBox_act.png"));
-                image_checkBox_sorting_notes.Source = image;
+                image_checkBox_saveLogin.Source = image;
                 NET.Properties.Settings.Default.IsUserEmailAuth = true;
                 NET.Properties.Settings.Default.Save();
             }
             else
             {
                 var image = new BitmapImage(new Uri("pack://application:,,,/resources/image/checkBox.png"));
-                image_checkBox_sorting_notes.Source = image;
+                image_checkBox_saveLogin.Source = image;
                 NET.Properties.Settings.Default.IsUserEmailAuth = false;
                 NET.Properties.Settings.Default.Save();
             }

@@ -45,7 +45,7 @@ namespace MyMemory_win.scr.windows
             private bool _isVisible = true;
             public int Id { get; set; }
             public string ImagePath { get; set; }
-            public string _texName_type { get; set; }
+            public string TypeTechName { get; set; }
             public string Title { get; set; }
             public string Description { get; set; }
             public string Date { get; set; }
@@ -83,7 +83,7 @@ namespace MyMemory_win.scr.windows
         public class SortingType
         {
             public int Id { get; set; }
-            public string Tehname { get; set; }
+            public string TechName { get; set; }
             public string Title { get; set; }
             public override string ToString()
             {
@@ -105,7 +105,7 @@ namespace MyMemory_win.scr.windows
                 if (notes == null)
                 {
                     new scr.windows.MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
-                    SetContentControll(null);
+                    SetContentControl(null);
                     HideLoadingAnimation();
                     return;
                 }
@@ -122,9 +122,9 @@ namespace MyMemory_win.scr.windows
                     NoteTypeObject noteType = await NoteTypeModel.GetNoteTypeByIdAsync(note.TypeId, ApiClient.Token, false);
 
                     item.Description = noteType.Description;
-                    item._texName_type = noteType.Tehname;
+                    item.TypeTechName = noteType.TechName;
                     //Установка изображения заметки
-                    switch (noteType.Tehname)
+                    switch (noteType.TechName)
                     {
                         case "note":
                             item.ImagePath = "/resources/image/notes-icon.png";
@@ -186,7 +186,7 @@ namespace MyMemory_win.scr.windows
             {
                 foreach (NoteListBoxItem item in listBox_notes.ItemsSource)
                 {
-                    bool filterType = selectedType != null && item._texName_type == selectedType.Tehname;
+                    bool filterType = selectedType != null && item.TypeTechName == selectedType.TechName;
                     bool filterTitle = string.IsNullOrWhiteSpace(searchTitle) || item.Title.ToLower().Contains(searchTitle);
                     item.IsVisible = filterType && filterTitle;
                 }
@@ -200,7 +200,7 @@ namespace MyMemory_win.scr.windows
             }
             if (comboBox_sorting_notes.SelectedIndex == 2)
             {
-                dataItems = ((List<NoteListBoxItem>)dataItems).OrderBy(evt => DateTime.Parse(evt.Date)).ToList();
+                dataItems = ((List<NoteListBoxItem>)dataItems).OrderBy(item => DateTime.Parse(item.Date)).ToList();
             }
 
             //Сортировка в обратнов порядке
@@ -220,7 +220,7 @@ namespace MyMemory_win.scr.windows
         /// <summary>
         /// Подгрузка типов заметок в comboBox_sorting_type_notes
         /// </summary>
-        private async Task LoadNodeType()
+        private async Task LoadNoteTypes()
         {
             List<NoteTypeObject> noteTypes = await NoteTypeModel.GetAllNoteTypesAsync(ApiClient.Token, false);
             List<SortingType> items = new List<SortingType>();
@@ -230,7 +230,7 @@ namespace MyMemory_win.scr.windows
                 {
                     Id = noteType.Id,
                     Title = noteType.Name,
-                    Tehname = noteType.Tehname,
+                    TechName = noteType.TechName,
                 };
                 items.Add(item);
             }
@@ -247,10 +247,10 @@ namespace MyMemory_win.scr.windows
             switch (noteTypeTechname)
             {
                 case "dictionary":
-                    await SetContentControll(new Dictionary_UserControl(noteId, this.contentControl));
+                    await SetContentControl(new Dictionary_UserControl(noteId, this.contentControl));
                     break;
                 case "contact":
-                    await SetContentControll(new Contact_UserControl(noteId, this.contentControl));
+                    await SetContentControl(new Contact_UserControl(noteId, this.contentControl));
                     break;
                 case "note":
                     break;
@@ -334,7 +334,7 @@ namespace MyMemory_win.scr.windows
         /// <summary>
         /// Сменить контент
         /// </summary>
-        public async Task SetContentControll(object userControl, bool isSave = true)
+        public async Task SetContentControl(object userControl, bool isSave = true)
         {
             GC.Collect();
 
@@ -362,7 +362,7 @@ namespace MyMemory_win.scr.windows
 
         private async Task DataRefresh()
         {
-            await LoadNodeType();
+            await LoadNoteTypes();
 
             await LoadData_Notes_ListBox();
 
@@ -489,7 +489,7 @@ namespace MyMemory_win.scr.windows
                     return;
                 }
 
-                await OpenNote(noteListBoxItem.Id, noteListBoxItem._texName_type);
+                await OpenNote(noteListBoxItem.Id, noteListBoxItem.TypeTechName);
             }
         }
 
@@ -523,7 +523,7 @@ namespace MyMemory_win.scr.windows
                     if (files == null)
                     {
                         new scr.windows.MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
-                        SetContentControll(null);
+                        SetContentControl(null);
                         HideLoadingAnimation();
                         return;
                     }
@@ -542,7 +542,7 @@ namespace MyMemory_win.scr.windows
                         ApiClient.ThisUser.Id,
                         ApiClient.Token);
 
-                    SetContentControll(null);
+                    SetContentControl(null);
                 }
 
                 await LoadData_Notes_ListBox();
@@ -590,7 +590,7 @@ namespace MyMemory_win.scr.windows
                 //Создание заметки
                 string noteData = null;
                 NoteTypeObject noteType = await NoteTypeModel.GetNoteTypeByIdAsync(SelectNoteType_CreateNoteWindow.TypeId.Value, ApiClient.Token, false);
-                switch (noteType.Tehname)
+                switch (noteType.TechName)
                 {
                     case "dictionary":
                         noteData = DictionaryEngine.ConvertToData(new Dictionary());
@@ -623,7 +623,7 @@ namespace MyMemory_win.scr.windows
                 await LoadData_Notes_ListBox();
 
                 //Открытие заметки
-                await OpenNote(noteId, noteType.Tehname);
+                await OpenNote(noteId, noteType.TechName);
             }
             catch
             {
@@ -656,7 +656,7 @@ namespace MyMemory_win.scr.windows
                 if (noteObject == null)
                 {
                     new scr.windows.MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
-                    SetContentControll(null);
+                    SetContentControl(null);
                     HideLoadingAnimation();
                     return;
                 }
@@ -737,7 +737,7 @@ namespace MyMemory_win.scr.windows
         //Открыть аккаунт
         private void button_account_Click(object sender, RoutedEventArgs e)
         {
-            SetContentControll(new Account_UserControl(this.contentControl));
+            SetContentControl(new Account_UserControl(this.contentControl));
             this.UpdateTextBlock_selectItem();
             this.listBox_notes.SelectedIndex = -1;
 
@@ -752,7 +752,7 @@ namespace MyMemory_win.scr.windows
         //Открыть настройки
         private void button_settings_Click(object sender , RoutedEventArgs e)
         {
-            SetContentControll(new Settings_UserControl(this.contentControl));
+            SetContentControl(new Settings_UserControl(this.contentControl));
             this.UpdateTextBlock_selectItem();
             this.listBox_notes.SelectedIndex = -1;
         }

@@ -72,8 +72,8 @@ namespace MyMemory_win.scr.windows
                 var noteTypes = new List<NoteType>();
                 foreach(var ntype in ntypes)
                 {
-                    NoteType noteType = new() { Id = ntype.Id, TypeName = ntype.Name, TechName = ntype.Tehname };
-                    switch (ntype.Tehname)
+                    NoteType noteType = new() { Id = ntype.Id, TypeName = ntype.Name, TechName = ntype.TechName };
+                    switch (ntype.TechName)
                     {
                         case ("note"):
                             noteType.ImagePath = "/resources/image/notes-icon.png";

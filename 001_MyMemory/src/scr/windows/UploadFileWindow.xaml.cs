@@ -106,11 +106,11 @@ namespace MyMemory_win.scr.windows
                 return;
             }
 
-            int maxSZ = tariff.MaxFileSize;
+            int maxFileSize = tariff.MaxFileSize;
             var file = new FileInfo(path);
-            if(file.Length > maxSZ * 1024*1024)
+            if(file.Length > maxFileSize * 1024*1024)
             {
-                new MessageWindow((string)this.TryFindResource("m_create_file_error_size") + $" {maxSZ} Mb").ShowDialog();
+                new MessageWindow((string)this.TryFindResource("m_create_file_error_size") + $" {maxFileSize} Mb").ShowDialog();
                 HideLoadingAnimation();
                 return;
             }

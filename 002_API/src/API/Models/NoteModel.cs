@@ -23,7 +23,7 @@ namespace MyMemory.API.Models
 
             public NoteObject ToNoteObject()
             {
-                var noteObect = new NoteObject()
+                var noteObject = new NoteObject()
                 {
                     Id = note_id,
                     TypeId = note_type,
@@ -31,17 +31,17 @@ namespace MyMemory.API.Models
 
                 var dateTimeOffset = DateTimeOffset.FromUnixTimeMilliseconds(note_date_create);
                 dateTimeOffset = dateTimeOffset.ToLocalTime();
-                noteObect.DateCreate = DateTime.Parse(dateTimeOffset.ToString());
+                noteObject.DateCreate = DateTime.Parse(dateTimeOffset.ToString());
 
                 dateTimeOffset = DateTimeOffset.FromUnixTimeMilliseconds(note_date_edit);
                 dateTimeOffset = dateTimeOffset.ToLocalTime();
-                noteObect.DateEdit = DateTime.Parse(dateTimeOffset.ToString());
+                noteObject.DateEdit = DateTime.Parse(dateTimeOffset.ToString());
 
-                noteObect.Data = note_data;
-                noteObect.Name = note_name;
-                noteObect.UserId = note_account;
+                noteObject.Data = note_data;
+                noteObject.Name = note_name;
+                noteObject.UserId = note_account;
 
-                return noteObect;
+                return noteObject;
             }
 
         }
@@ -102,13 +102,13 @@ namespace MyMemory.API.Models
         /// <summary>
         /// Обновляет существующую заметку на сервере.
         /// </summary>
-        public static async Task<bool> UpdateNoteAsync(int noteId, int userId_, string noteName, string noteData, List<int> fileIds, string token)
+        public static async Task<bool> UpdateNoteAsync(int noteId, int userId, string noteName, string noteData, List<int> fileIds, string token)
         {
             ApiClient.Client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
             var content = new StringContent(JsonConvert.SerializeObject(new
             {
-                user_id = userId_,
+                user_id = userId,
                 note_name = noteName,
                 note_data = noteData,
                 note_date_edit = DateTime.Now.ToString($"yyyy-MM-dd HH-mm")
@@ -121,7 +121,7 @@ namespace MyMemory.API.Models
 
                 if (fileIds != null && fileIds.Count > 0)
                 {
-                    return await UpdateNoteFilesLinkAsync(noteId, userId_, fileIds, token);
+                    return await UpdateNoteFilesLinkAsync(noteId, userId, fileIds, token);
                 }
 
                 return true;
@@ -136,13 +136,13 @@ namespace MyMemory.API.Models
         /// <summary>
         /// Удаляет заметку по ID.
         /// </summary>
-        public static async Task<bool> DeleteNoteAsync(int noteId, int userId_, string token)
+        public static async Task<bool> DeleteNoteAsync(int noteId, int userId, string token)
         {
             ApiClient.Client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
             try
             {
-                var response = await ApiClient.Client.DeleteAsync($"notes/{noteId}?userId={userId_}");
+                var response = await ApiClient.Client.DeleteAsync($"notes/{noteId}?userId={userId}");
                 response.EnsureSuccessStatusCode();
                 return true;
             }

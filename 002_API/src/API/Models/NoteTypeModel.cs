@@ -26,7 +26,7 @@ namespace MyMemory.API.Models
                     Id = note_type_id,
                     Name = note_type_name,
                     Description = note_type_description,
-                    Tehname = note_type_tehname
+                    TechName = note_type_tehname
                 };
             }
         }
@@ -47,19 +47,19 @@ namespace MyMemory.API.Models
                 var response = await ApiClient.Client.GetAsync("note-types");
                 response.EnsureSuccessStatusCode();
 
-                var deserializeCategory = JsonConvert.DeserializeObject<List<_noteType>>(await response.Content.ReadAsStringAsync());
-                var categoryList = new List<NoteTypeObject>();
+                var deserializeNoteTypes = JsonConvert.DeserializeObject<List<_noteType>>(await response.Content.ReadAsStringAsync());
+                var noteTypes = new List<NoteTypeObject>();
 
-                foreach (_noteType category in deserializeCategory)
+                foreach (_noteType noteType in deserializeNoteTypes)
                 {
-                    categoryList.Add(category.ToNoteType());
+                    noteTypes.Add(noteType.ToNoteType());
                 }
 
 
                 _lastUpdate_localData = DateTime.Now;
-                _localData_noteType = categoryList;
+                _localData_noteType = noteTypes;
 
-                return categoryList;
+                return noteTypes;
             }
             catch (HttpRequestException ex)
             {
@@ -75,11 +75,11 @@ namespace MyMemory.API.Models
         {
             if ((DateTime.Now - _lastUpdate_localData).TotalMinutes < 5 && !notLocal)
             {
-                foreach (var categ in _localData_noteType)
+                foreach (var noteType in _localData_noteType)
                 {
-                    if (categ.Id == typeId)
+                    if (noteType.Id == typeId)
                     {
-                        return categ;
+                        return noteType;
                     }
                 }
             }

@@ -5,6 +5,6 @@ namespace MyMemory.API.Objects
         public int Id { get; set; } // ID типа заметки
         public string Name { get; set; } // Название типа заметки
         public string Description { get; set; } // Описание типа заметки
-        public string Tehname { get; set; }
+        public string TechName { get; set; }
     }
 }

@@ -5,9 +5,9 @@ namespace MyMemory.Engine.Engines
 {
     public class DictionaryEngine
     {
-        public static string ConvertToData(Dictionary Dictionary)
+        public static string ConvertToData(Dictionary dictionary)
         {
-            return JsonConvert.SerializeObject(Dictionary);
+            return JsonConvert.SerializeObject(dictionary);
         }
 
         public static Dictionary? ExtractData(string data)
