@@ -153,8 +153,8 @@ namespace MyMemory_win.scr.userControls
             if (listBox_data_note.SelectedIndex != -1 && listBox_data_note.SelectedIndex < contactObjects.Count)
                 SelectContact = contactObjects[listBox_data_note.SelectedIndex];
 
-            textBlock_dateCreate.Text = $"{(string)TryFindResource("m_date_create")}: {Note.DateCreate.ToString("g")}";
-            textBlock_dateEdit.Text = $"{(string)TryFindResource("m_date_edit")}: {Note.DateEdit.ToString("g")}";
+            textBlock_dateCreate.Text = $"{TryFindResource("m_date_create")}: {Note.DateCreate.ToString("g")}";
+            textBlock_dateEdit.Text = $"{TryFindResource("m_date_edit")}: {Note.DateEdit.ToString("g")}";
             textBox_noteName.Text = Note.Name;
 
             IsSaveChangeText = true;
@@ -198,7 +198,7 @@ namespace MyMemory_win.scr.userControls
                 {
                     if (Grid.GetColumn(element) == column)
                     {
-                        if (element is System.Windows.Shapes.Rectangle rect || element is GridSplitter)
+                        if (element is System.Windows.Shapes.Rectangle || element is GridSplitter)
                         {
                             continue;
                         }

@@ -223,9 +223,9 @@ namespace MyMemory_win.scr.userControls
         {
             foreach (UIElement element in Grid.Children)
             {
-                if (element is UIElement uiElement && Grid.GetColumn(uiElement) == column && element is not Rectangle && element is not GridSplitter)
+                if (Grid.GetColumn(element) == column && element is not Rectangle && element is not GridSplitter)
                 {
-                    uiElement.Visibility = visibility;
+                    element.Visibility = visibility;
                 }
             }
         }

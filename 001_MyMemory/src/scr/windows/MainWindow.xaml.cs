@@ -104,7 +104,7 @@ namespace MyMemory_win.scr.windows
                 List<NoteObject> notes = await NoteModel.GetNotesByUserIdAsync(ApiClient.ThisUser.Id, ApiClient.Token);
                 if (notes == null)
                 {
-                    new scr.windows.MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
+                    new MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
                     SetContentControl(null);
                     HideLoadingAnimation();
                     return;
@@ -196,11 +196,11 @@ namespace MyMemory_win.scr.windows
             List<NoteListBoxItem> dataItems = (List<NoteListBoxItem>)listBox_notes.ItemsSource;
             if (comboBox_sorting_notes.SelectedIndex == 0)
             {
-                dataItems = ((List<NoteListBoxItem>)dataItems).OrderBy(item => item.Title).ToList();
+                dataItems = dataItems.OrderBy(item => item.Title).ToList();
             }
             if (comboBox_sorting_notes.SelectedIndex == 2)
             {
-                dataItems = ((List<NoteListBoxItem>)dataItems).OrderBy(item => DateTime.Parse(item.Date)).ToList();
+                dataItems = dataItems.OrderBy(item => DateTime.Parse(item.Date)).ToList();
             }
 
             //Сортировка в обратнов порядке
@@ -343,13 +343,13 @@ namespace MyMemory_win.scr.windows
             {
                 if (isSave)
                 {
-                    if (contentControl.Content is Dictionary_UserControl)
+                    if (contentControl.Content is Dictionary_UserControl dictionaryUserControl)
                     {
-                        await ((Dictionary_UserControl)contentControl.Content).SaveNote();
+                        await dictionaryUserControl.SaveNote();
                     }
-                    if (contentControl.Content is Contact_UserControl)
+                    if (contentControl.Content is Contact_UserControl contactUserControl)
                     {
-                        await ((Contact_UserControl)contentControl.Content).SaveNote();
+                        await contactUserControl.SaveNote();
                     }
                 }
             }
@@ -379,9 +379,9 @@ namespace MyMemory_win.scr.windows
                 return;
             }
 
-            button_updateSoftware.Visibility = ((bool)isUpdateAvailable) ? Visibility.Visible : Visibility.Collapsed;
+            button_updateSoftware.Visibility = (bool)isUpdateAvailable ? Visibility.Visible : Visibility.Collapsed;
 
-            if (((bool)isUpdateAvailable))
+            if ((bool)isUpdateAvailable)
             {
                 MyMemory.API.Objects.Installer.UpdateObject update = await UpdateApp_Util.GetLatestUpdateAsync();
                 if (update == null)
@@ -391,9 +391,9 @@ namespace MyMemory_win.scr.windows
 
                 if (update.IsCritical)
                 {
-                    new scr.windows.MessageWindow(this.TryFindResource("m_AnUpdateIsAvailableCrit") as string).ShowDialog();
+                    new MessageWindow(this.TryFindResource("m_AnUpdateIsAvailableCrit") as string).ShowDialog();
 
-                    new scr.windows.UpdateWindow().Show();
+                    new UpdateWindow().Show();
 
                     Close();
                 }
@@ -483,7 +483,7 @@ namespace MyMemory_win.scr.windows
             //Если элемент выбран
             if (listBox_notes.SelectedIndex != -1)
             {                
-                NoteListBoxItem noteListBoxItem = ((NoteListBoxItem)listBox_notes.SelectedItem);
+                NoteListBoxItem noteListBoxItem = (NoteListBoxItem)listBox_notes.SelectedItem;
                 if (noteListBoxItem == null)
                 {
                     return;
@@ -522,7 +522,7 @@ namespace MyMemory_win.scr.windows
 
                     if (files == null)
                     {
-                        new scr.windows.MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
+                        new MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
                         SetContentControl(null);
                         HideLoadingAnimation();
                         return;
@@ -549,7 +549,7 @@ namespace MyMemory_win.scr.windows
             }
             catch
             {
-                new scr.windows.MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
+                new MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
             }
             SortingNotesListBox();
             HideLoadingAnimation();
@@ -563,7 +563,7 @@ namespace MyMemory_win.scr.windows
             //Проверка тарифа
             if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.create_note, ApiClient.Token, 1))
             {
-                new scr.windows.MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
+                new MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
                 HideLoadingAnimation();
                 return;
             }
@@ -627,7 +627,7 @@ namespace MyMemory_win.scr.windows
             }
             catch
             {
-                new scr.windows.MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
+                new MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
             }
 
             SortingNotesListBox();
@@ -655,7 +655,7 @@ namespace MyMemory_win.scr.windows
 
                 if (noteObject == null)
                 {
-                    new scr.windows.MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
+                    new MessageWindow(this.TryFindResource("m_server_communication_error") as string).ShowDialog();
                     SetContentControl(null);
                     HideLoadingAnimation();
                     return;
@@ -680,7 +680,7 @@ namespace MyMemory_win.scr.windows
             catch
             {
                 HideLoadingAnimation();
-                new scr.windows.MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
+                new MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
             }
             HideLoadingAnimation();
         }
@@ -707,7 +707,7 @@ namespace MyMemory_win.scr.windows
                 //Проверка тарифа
                 if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.create_note, ApiClient.Token, 1))
                 {
-                    new scr.windows.MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
+                    new MessageWindow(this.TryFindResource("m_create_note_error_tariff") as string).ShowDialog();
                     HideLoadingAnimation();
                     return;
                 }
@@ -715,7 +715,7 @@ namespace MyMemory_win.scr.windows
                 //Проверка
                 if (!await NoteModel.CheckImportNoteFile(data, ApiClient.ThisUser.Id, ApiClient.Token))
                 {
-                    new scr.windows.MessageWindow(this.TryFindResource("m_create_file_error") as string).ShowDialog();
+                    new MessageWindow(this.TryFindResource("m_create_file_error") as string).ShowDialog();
                     HideLoadingAnimation();
                     return;
                 }
@@ -728,7 +728,7 @@ namespace MyMemory_win.scr.windows
             catch
             {
                 HideLoadingAnimation();
-                new scr.windows.MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
+                new MessageWindow(this.TryFindResource("m_reg_error_1") as string).ShowDialog();
             }
             HideLoadingAnimation();
         }
@@ -746,7 +746,7 @@ namespace MyMemory_win.scr.windows
         //Обновления
         private void button_updateSoftware_Click(object sender, RoutedEventArgs e)
         {
-            new scr.windows.UpdateWindow().ShowDialog();
+            new UpdateWindow().ShowDialog();
         }
 
         //Открыть настройки

@@ -75,16 +75,16 @@ namespace MyMemory_win.scr.windows
                     NoteType noteType = new() { Id = ntype.Id, TypeName = ntype.Name, TechName = ntype.TechName };
                     switch (ntype.TechName)
                     {
-                        case ("note"):
+                        case "note":
                             noteType.ImagePath = "/resources/image/notes-icon.png";
                             break;
-                        case ("dictionary"):
+                        case "dictionary":
                             noteType.ImagePath = "/resources/image/dictionary-icon.png";
                             break;
-                        case ("contact"):
+                        case "contact":
                             noteType.ImagePath = "/resources/image/contact-icon.png";
                             break;
-                        case ("list"):
+                        case "list":
                             noteType.ImagePath = "/resources/image/list_obj-icon.png";
                             break;
                     }

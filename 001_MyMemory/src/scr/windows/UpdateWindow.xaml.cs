@@ -127,9 +127,8 @@ namespace MyMemory_win.scr.windows
                 new MessageWindow((string)this.TryFindResource("m_updateError_4")).ShowDialog();
                 return;
             }
-            string folder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "MyMemory", "updates");
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MyMemory", "updates");
             Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, "MyMemorySetup_"+ update.Version + ".exe");
 
             string? download = await UpdateApp_Util.DownloadInstallerAsync(update, folder);
             if (string.IsNullOrEmpty(download))

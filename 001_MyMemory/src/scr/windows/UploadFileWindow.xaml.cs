@@ -60,8 +60,7 @@ namespace MyMemory_win.scr.windows
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             ShowLoadingAnimation();
-            bool action = await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.upload_file, ApiClient.Token, 1);
-            if (!action)
+            if (!await TariffModel.CheckActionAllowedAsync(ApiClient.ThisUser.Id, TariffModel.Action.upload_file, ApiClient.Token, 1))
             {
                 HideLoadingAnimation();
                 new MessageWindow((string)this.TryFindResource("m_create_file_error")).ShowDialog();

@@ -60,7 +60,7 @@ namespace MyMemory.API.Models
 
             try
             {
-                var response = await ApiClient.Client.PostAsync($"files/upload", content);
+                var response = await ApiClient.Client.PostAsync("files/upload", content);
                 response.EnsureSuccessStatusCode();
 
                 return JsonConvert.DeserializeObject<_file>(await response.Content.ReadAsStringAsync()).file_id;
@@ -252,15 +252,13 @@ namespace MyMemory.API.Models
                 throw new Exception();
             }
 
-            byte[] data;
-            data = File.ReadAllBytes(path);
-            return (Convert.ToBase64String(data));
+            byte[] data = File.ReadAllBytes(path);
+            return Convert.ToBase64String(data);
         }
 
         public static void ConvertStringToFile(string str, string path)
         {
-            byte[] data;
-            data = Convert.FromBase64String(str);
+            byte[] data = Convert.FromBase64String(str);
             File.WriteAllBytes(path, data);
         }
     }

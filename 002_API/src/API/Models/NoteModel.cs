@@ -48,7 +48,7 @@ namespace MyMemory.API.Models
         /// <summary>
         /// Создает новую заметку на сервере и возвращает её ID.
         /// </summary>
-        public static async Task<Int32?> CreateNoteAsync(NoteObject noteObject, int userId, string token)
+        public static async Task<int?> CreateNoteAsync(NoteObject noteObject, int userId, string token)
         {
 
             if (noteObject == null)
@@ -87,7 +87,7 @@ namespace MyMemory.API.Models
 
             try
             {
-                var response = await ApiClient.Client.PostAsync($"notes", content);
+                var response = await ApiClient.Client.PostAsync("notes", content);
                 response.EnsureSuccessStatusCode();
 
                 return JsonConvert.DeserializeObject<_note>(await response.Content.ReadAsStringAsync()).note_id;
@@ -111,7 +111,7 @@ namespace MyMemory.API.Models
                 user_id = userId,
                 note_name = noteName,
                 note_data = noteData,
-                note_date_edit = DateTime.Now.ToString($"yyyy-MM-dd HH-mm")
+                note_date_edit = DateTime.Now.ToString("yyyy-MM-dd HH-mm")
             }), Encoding.UTF8, "application/json");
 
             try
@@ -306,9 +306,8 @@ namespace MyMemory.API.Models
 
                 foreach (FileObject file in note.Files)
                 {
-                    var lfile = file;
                     var rfile = await FileModel.DownloadFileAsync(file.Id, userId, token);
-                    lfile.Data = rfile.Data;
+                    file.Data = rfile.Data;
                 }
             }
 

@@ -35,7 +35,7 @@ public static class TariffModel
         ApiClient.Client.DefaultRequestHeaders.Authorization =
             new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
 
-        var requestBody = new { action = action, count = countFiles };
+        var requestBody = new { action, count = countFiles };
         var content = new StringContent(JsonConvert.SerializeObject(requestBody), Encoding.UTF8,
             "application/json");
 
@@ -163,7 +163,7 @@ public static class TariffModel
 
         try
         {
-            var response = await ApiClient.Client.GetAsync($"tariff/finish-date");
+            var response = await ApiClient.Client.GetAsync("tariff/finish-date");
             response.EnsureSuccessStatusCode();
 
             var responseObject = await response.Content.ReadFromJsonAsync<TariffFinishDateResponse>();

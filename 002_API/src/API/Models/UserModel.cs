@@ -119,7 +119,7 @@ public static class UserModel
     public static async Task<bool> ResetPasswordAsync(string email, string code, string newPassword)
     {
         var content =
-            new StringContent(JsonConvert.SerializeObject(new { email, code = code, password = newPassword }),
+            new StringContent(JsonConvert.SerializeObject(new { email, code, password = newPassword }),
                 Encoding.UTF8, "application/json");
 
         try
